@@ -40,7 +40,7 @@ public sealed class TameRidingOverhaulPlugin : BaseUnityPlugin
     private void OnDestroy()
     {
         // The null-conditional covers Awake having failed before the Harmony instance was created.
-        _harmony?.UnpatchSelf();
+        _harmony?.UnpatchAll(PluginGuid);
         MountRuntime.Clear();
         MountMovement.RestoreAll();
         MountDirectInput.Reset();
