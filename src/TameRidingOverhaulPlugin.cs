@@ -50,5 +50,6 @@ public sealed class TameRidingOverhaulPlugin : BaseUnityPlugin
         MountCombat.ClearAll();
         MountedAutoPickup.Reset();
         MountIdleState.Clear();
+        MountAirborneState.Clear();
     }
 }

@@ -26,9 +26,9 @@ internal static class PlayerUpdateMountedActionsPatch
         MountedAutoPickup.Tick(__instance, creature);
         MountCombat.Update(creature);
 
-        if (ModConfig.JumpEnabled.Value && ZInput.GetButtonDown("Jump"))
+        if (ModConfig.JumpEnabled.Value && ZInput.GetButtonDown("Jump") && MountJump.TryJump(creature))
         {
-            MountJump.TryJump(creature);
+            MountAirborneState.OnJump(creature);
         }
 
         // MountCombat.Update above runs even with combat off; only the button-driven attacks are

@@ -1,8 +1,8 @@
 /*
  * Wraps each saddle physics step: stamina is captured before the game's FixedUpdate and applied
- * after it, and the creature's movement is updated. Trampling and level monitoring run only while
- * the mod is enabled and the creature is ridden; otherwise their state and the jump state are
- * cleared.
+ * after it, and the creature's movement is updated. Trampling, level monitoring and the airborne
+ * state run only while the mod is enabled and the creature is ridden; otherwise their state and the
+ * jump state are cleared.
  */
 using HarmonyLib;
 using Galtezo.TameRidingOverhaul.Config;
@@ -39,12 +39,14 @@ internal static class SadleFixedUpdatePatch
         {
             TrampleSystem.Update(character);
             MountLevelMonitor.Update(character);
+            MountAirborneState.Update(character);
         }
         else
         {
             TrampleSystem.ClearFor(character);
             MountJump.Clear(character);
             MountLevelMonitor.ClearFor(character);
+            MountAirborneState.ClearFor(character);
         }
     }
 }

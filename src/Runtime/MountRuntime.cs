@@ -74,7 +74,7 @@ namespace Galtezo.TameRidingOverhaul.Runtime
                 if (mount)
                 {
                     // Combat state is cleared only for mounts that are Humanoid. Movement,
-                    // trample, level and idle data are cleared for any mount.
+                    // trample, level, idle and airborne data are cleared for any mount.
                     if (mount is Humanoid combatMount)
                     {
                         MountCombat.ClearFor(combatMount);
@@ -83,6 +83,7 @@ namespace Galtezo.TameRidingOverhaul.Runtime
                     TrampleSystem.ClearFor(mount);
                     MountLevelMonitor.ClearFor(mount);
                     MountIdleState.ClearFor(mount);
+                    MountAirborneState.ClearFor(mount);
                 }
                 MountStamina.ClearFor(_sadle);
             }
@@ -144,6 +145,7 @@ namespace Galtezo.TameRidingOverhaul.Runtime
                 MountStamina.ClearAll();
                 MountCombat.ClearAll();
                 MountIdleState.Clear();
+                MountAirborneState.Clear();
             }
         }
     }
