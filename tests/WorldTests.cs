@@ -60,6 +60,13 @@ public sealed class WorldTests : RideFixture
 
         Frames(70, "Forward", "Run");
         Assert.False(Physics.GetIgnoreCollision(body, tough.GetComponent<Collider>()));
+
+        tough.transform.position = Creature.transform.position + new Vector3(0f, 0f, 2f);
+        Frames(10, "Forward", "Run");
+        Assert.True(Physics.GetIgnoreCollision(body, tough.GetComponent<Collider>()));
+        Player.StopDoodadControl();
+        Frames(70);
+        Assert.False(Physics.GetIgnoreCollision(body, tough.GetComponent<Collider>()));
     }
 
     private ItemDrop Drop(string name, float weight, Vector3 position)

@@ -1,8 +1,8 @@
 /*
  * Watches ridden mounts for level changes made by other code. Update records the first level seen
  * for each instance ID, and later updates the stored value whenever GetLevel differs, logging the
- * change when debug logging is on. Update returns early when there is no rider, so a change made
- * while the mount was unridden is reported on its next ride.
+ * change when debug logging is on. The stored level is dropped when the ride ends, so a change made
+ * while the mount was unridden is not reported; the next ride starts from a new baseline.
  */
 using System.Collections.Generic;
 using UnityEngine;

@@ -30,7 +30,7 @@ namespace Galtezo.TameRidingOverhaul.Runtime
         internal static void Update(Character mount)
         {
             // This runs before the enabled and rider checks, so ignored pairs are restored even
-            // after trampling stops or the rider dismounts.
+            // after trampling is switched off; once the rider dismounts, ClearFor restores them.
             RestoreExpiredCollisions();
             if (!ModConfig.TramplingEnabled.Value || !mount || !mount.HaveRider())
             {
@@ -111,10 +111,13 @@ namespace Galtezo.TameRidingOverhaul.Runtime
         }
 
         /// <summary>
-        /// Removes only the scan timer. Immunity and ignore entries expire on their own.
+        /// Removes only the scan timer. Immunity entries expire on their own, and ignored pairs
+        /// whose time is up are switched back on here, since Update is not called for an unridden
+        /// mount.
         /// </summary>
         internal static void ClearFor(Character mount)
         {
+            RestoreExpiredCollisions();
             if (mount)
             {
                 NextScan.Remove(mount.GetInstanceID());
