@@ -76,7 +76,7 @@ internal static class MountCombat
     internal static bool TryAttack(Humanoid mount, Sadle sadle, int slot)
     {
         // Slot 0 is primary, 1 is secondary and 2 is special. Any other value is rejected.
-        if (!ModConfig.CombatEnabled.Value || !mount || slot is < 0 or > 2)
+        if (!ModConfig.CombatEnabled.Value || !mount || slot is < MountAttackKind.Primary or > MountAttackKind.Special)
         {
             return false;
         }
@@ -91,8 +91,8 @@ internal static class MountCombat
 
         int requiredLevel = slot switch
         {
-            0 => ModConfig.PrimaryAttackRequiredLevel.Value,
-            1 => ModConfig.SecondaryAttackRequiredLevel.Value,
+            MountAttackKind.Primary => ModConfig.PrimaryAttackRequiredLevel.Value,
+            MountAttackKind.Secondary => ModConfig.SecondaryAttackRequiredLevel.Value,
             _ => ModConfig.SpecialAttackRequiredLevel.Value
         };
 

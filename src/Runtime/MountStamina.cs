@@ -163,9 +163,9 @@ namespace Galtezo.TameRidingOverhaul.Runtime
         {
             switch (slot)
             {
-                case 0: return Mathf.Max(0f, ModConfig.PrimaryAttackStaminaCost.Value);
-                case 1: return Mathf.Max(0f, ModConfig.SecondaryAttackStaminaCost.Value);
-                case 2: return Mathf.Max(0f, ModConfig.SpecialAttackStaminaCost.Value);
+                case MountAttackKind.Primary: return Mathf.Max(0f, ModConfig.PrimaryAttackStaminaCost.Value);
+                case MountAttackKind.Secondary: return Mathf.Max(0f, ModConfig.SecondaryAttackStaminaCost.Value);
+                case MountAttackKind.Special: return Mathf.Max(0f, ModConfig.SpecialAttackStaminaCost.Value);
                 default: return 0f;
             }
         }
