@@ -148,8 +148,7 @@ internal static class MountCombat
             return false;
         }
 
-        bool started = mount.StartAttack(null, candidate.Secondary);
-        if (!started)
+        if (!mount.StartAttack(null, candidate.Secondary))
         {
             // If the attack did not start, the swap is undone immediately through a temporary
             // state, and no record is kept.

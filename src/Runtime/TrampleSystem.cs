@@ -69,8 +69,7 @@ namespace Galtezo.TameRidingOverhaul.Runtime
                 // Damage and size checks go to the Destructible's object when there is one, and
                 // otherwise to the collider's own object.
                 GameObject target = destructible ? destructible.gameObject : collider.gameObject;
-                string prefabName;
-                if (!IsTrampleable(target, collider, out prefabName))
+                if (!IsTrampleable(target, collider, out string prefabName))
                 {
                     continue;
                 }
